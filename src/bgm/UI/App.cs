@@ -116,7 +116,8 @@ namespace bgm.UI
                 using var exitEvent = EventWaitHandle.OpenExisting(obsExitEventName);
                 exitEvent.WaitOne();
                 logger.Debug("OBS Exit!");
-                Shutdown();
+                // Shutdown is only allowed on the UI thread.
+                this.Dispatcher.Invoke(() => Shutdown());
             });
         }
 
