@@ -5,7 +5,7 @@
 //   query.json whether a player version is supported, with its pattern and offsets, or else the
 //   download link;
 // - 127.0.0.1:6180 over HTTPS, for plugin.service.example: GET /api/Config answers the settings in
-//   config.json. The certificate is made at start for that name and written beside this program
+//   settings.json. The certificate is made at start for that name and written beside this program
 //   as plugin.service.example.cer, to be trusted.
 using System.Collections.Concurrent;
 using System.Net;
@@ -57,7 +57,7 @@ app.MapGet("/bgm/bgmquery.php", (string type, string version) =>
 app.MapGet("/api/Config", () => Results.Json(new JsonObject
 {
     ["success"] = true,
-    ["data"] = JsonNode.Parse(File.ReadAllText(Path.Combine(dataFolder, "config.json"))),
+    ["data"] = JsonNode.Parse(File.ReadAllText(Path.Combine(dataFolder, "settings.json"))),
 }));
 
 app.Run();
