@@ -1,39 +1,28 @@
+using bgm.Abstract;
+
 namespace bgm.Common
 {
     /// <summary>
     /// A player's version is not supported; the link downloads one that is.
     /// </summary>
-    public class DefaultVersionInfo
+    public class DefaultVersionInfo : DefaultVersionArgs
     {
-        public DefaultVersionInfo(string musicType, string downloadLink)
+        public DefaultVersionInfo(string musicType, string downloadLink) : base(musicType, downloadLink)
         {
-            MusicType = musicType;
-            DownloadLink = downloadLink;
         }
-
-        public string MusicType { get; }
-        public string DownloadLink { get; }
     }
 
     /// <summary>
     /// The song found by a check; PlayerType is empty when no player runs.
     /// </summary>
-    public class CurrentMusicInfo
+    public class CurrentMusicInfo : MusicInfoChagedArgs
     {
-        public CurrentMusicInfo(string playerType, string title, string lyric, string trans, string progress)
+        public CurrentMusicInfo(string playerType, string title, string lyric, string trans, string progress) : base(title, lyric, trans, progress)
         {
             PlayerType = playerType;
-            Title = title;
-            Lyric = lyric;
-            Trans = trans;
-            Progress = progress;
         }
 
         public string PlayerType { get; }
-        public string Title { get; }
-        public string Lyric { get; }
-        public string Trans { get; }
-        public string Progress { get; }
     }
 
     public class ShowMainWindow
