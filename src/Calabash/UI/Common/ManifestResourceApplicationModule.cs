@@ -9,13 +9,12 @@ using System.Windows.Markup;
 namespace Calabash.UI.Common
 {
     /// <summary>
-    /// A module served from an assembly's manifest resources: its dictionaries from
+    /// A module served from an assembly's manifest resources (moduleId names it to its caller): its dictionaries from
     /// resourceFolder/stylesFolder, its views from resourceFolder/viewFolder.
     /// </summary>
-    public class ManifestResourceApplicationModule : ICalabashModule
+    public class ManifestResourceApplicationModule : IResourceDictionaryProvider, IUIElementFactory
     {
         private readonly Assembly assembly;
-        private readonly string moduleId;
         private readonly string resourceFolder;
         private readonly string viewFolder;
         private readonly IResourceDictionaryProvider dictionaries;
@@ -23,14 +22,11 @@ namespace Calabash.UI.Common
         public ManifestResourceApplicationModule(Assembly assembly, string moduleId, string resourceFolder, string stylesFolder, string viewFolder)
         {
             this.assembly = assembly;
-            this.moduleId = moduleId;
             this.resourceFolder = resourceFolder;
             this.viewFolder = viewFolder;
             this.dictionaries = new ManifestResourceDictionariesProvider(new[] { assembly }, resourceFolder, stylesFolder);
         }
 
-        public string Id { get => moduleId; }
-        public string Name { get => moduleId; }
         public IEnumerable<ResourceDictionary> Resources { get => dictionaries.Resources; }
 
         /// <summary>
