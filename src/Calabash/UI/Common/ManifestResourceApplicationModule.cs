@@ -9,8 +9,9 @@ using System.Windows.Markup;
 namespace Calabash.UI.Common
 {
     /// <summary>
-    /// A module served from an assembly's manifest resources (moduleId names it to its caller): its dictionaries from
-    /// resourceFolder/stylesFolder, its views from resourceFolder/viewFolder.
+    /// A module served from an assembly's manifest resources: its dictionaries from
+    /// resourceFolder/stylesFolder, its views from resourceFolder/viewFolder. The caller names the
+    /// module with moduleId itself.
     /// </summary>
     public class ManifestResourceApplicationModule : IResourceDictionaryProvider, IUIElementFactory
     {
