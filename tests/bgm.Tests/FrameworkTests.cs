@@ -68,7 +68,8 @@ namespace bgm.Tests
             ILoggerProvider provider = new LoggerProvider(new AppConfigure(0, data_path));
 
             Assert.Null(provider.GetLogger(""));
-            Assert.Same(provider.GetLogger("app"), provider.GetLogger(" app"));
+            // The first request's spaces must not reach the logger's name.
+            Assert.Same(provider.GetLogger(" app"), provider.GetLogger("app"));
 
             provider.GetLogger("app").Info("started on port {0}", 18080);
             NLog.LogManager.Flush();

@@ -28,16 +28,23 @@ namespace Calabash.App.Common
         /// <returns></returns>
         public static string GetExeFileName()
         {
-            // Buffer size is in bytes, while the call takes a length in characters, so a path of
-            // up to 1024 UTF-16 characters fits.
+            // Buffer size is in bytes, while the call takes a length in characters, so it is
+            // given half the size: a path of up to 1024 UTF-16 characters fits.
             const int MaximumPath = 2048;
             IntPtr pExeFileName = Marshal.AllocHGlobal(MaximumPath);
-            if (Win32Helper.GetModuleFileNameW(IntPtr.Zero, pExeFileName, MaximumPath) > 0)
+            try
             {
-                return Marshal.PtrToStringAuto(pExeFileName);
-            }
+                if (Win32Helper.GetModuleFileNameW(IntPtr.Zero, pExeFileName, MaximumPath / sizeof(char)) > 0)
+                {
+                    return Marshal.PtrToStringAuto(pExeFileName);
+                }
 
-            throw new System.Exception("Can not Get Exe file name");
+                throw new System.Exception("Can not Get Exe file name");
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(pExeFileName);
+            }
         }
     }
 }

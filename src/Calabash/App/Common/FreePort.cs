@@ -57,6 +57,7 @@ namespace Calabash.App.Common
             finally
             {
                 mutex.ReleaseMutex();
+                mutex.Dispose();
             }
         }
 
@@ -103,6 +104,7 @@ namespace Calabash.App.Common
             finally
             {
                 mutex.ReleaseMutex();
+                mutex.Dispose();
             }
         }
 

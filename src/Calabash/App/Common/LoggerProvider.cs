@@ -70,7 +70,7 @@ namespace Calabash.App.Common
             {
                 return null;
             }
-            return loggers.GetOrAdd(logName.Trim(), key => { return new Logger(LogManager.GetLogger(logName)); });
+            return loggers.GetOrAdd(logName.Trim(), key => { return new Logger(LogManager.GetLogger(key)); });
         }
     }
 }

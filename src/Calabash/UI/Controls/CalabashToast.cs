@@ -129,11 +129,12 @@ namespace Calabash.UI.Controls
             // overwrites any Width taken from options.
             InitFontWidthHeight();
             this.BeginInit();
-            // The popup copies Width once, here, so this must follow the measurement. Later
-            // changes to Width do not resize the popup.
+            // The popup copies Width and Height once, here, so this must follow the measurement.
+            // Later changes to them do not resize the popup. The offsets are computed from both.
             popup = new System.Windows.Controls.Primitives.Popup
             {
                 Width = Width,
+                Height = Height,
                 PopupAnimation = PopupAnimation.Fade,
                 AllowsTransparency = true,
                 StaysOpen = true,
@@ -145,6 +146,7 @@ namespace Calabash.UI.Controls
             CreateBehaivor(popup, TimeOut, options?.TopMost == true ? true : false);
 
             this.EndInit();
+            MouseLeftButtonDown += UserControl_MouseLeftButtonDown;
             if (CanManualClose)
             {
                 // Closing the popup raises its Closed event, which runs Popup_Closed. That handler
@@ -161,8 +163,16 @@ namespace Calabash.UI.Controls
             try
             {
                 var style = options?.Style ?? "DefaultToastStyle";
-                // TryFindResource returns null when the key is not found, which clears Style.
-                Style = TryFindResource(style) as Style;
+                // TryFindResource returns null when the key is not found, which clears Style. A
+                // style for another type throws; the options below are applied all the same.
+                try
+                {
+                    Style = TryFindResource(style) as Style;
+                }
+                catch
+                {
+                    // ignored
+                }
                 if (options == null)
                 {
                     return;
@@ -538,10 +548,10 @@ namespace Calabash.UI.Controls
                 var width2 = toast.owner.Width;
                 var width3 = popup.Width;
                 var width4 = worksr.Bounds.Width;
-                // fac becomes -1 when the popup's current left edge, less its current offset, lies
-                // at or right of the owner's top-left on screen. Only OwnerTopCenter uses fac. Any
-                // failure in this block leaves fac at 1.
-                if (rect.left - popup.HorizontalOffset >= pt.X) //floating on the right hand side
+                // fac becomes -1 when the popup's window exists and its current left edge, less its
+                // current offset, lies at or right of the owner's top-left on screen. Only
+                // OwnerTopCenter uses fac. Any failure in this block leaves fac at 1.
+                if (rect.right > rect.left && rect.left - popup.HorizontalOffset >= pt.X) //floating on the right hand side
                 {
                     fac = -1;
                 }
