@@ -39,7 +39,7 @@ namespace bgm.Tests
         }
 
         [Fact]
-        public void Scan_GivesTheIndexOfThePattern_AndZeroWhenAbsentOrAtTheStart()
+        public void Scan_GivesTheIndexOfThePattern_AndMinusOneWhenAbsent()
         {
             var scan = new ByteScan();
             byte[] pattern = { 0xAA, 0xBB, 0xAA };
@@ -47,8 +47,7 @@ namespace bgm.Tests
 
             Assert.Equal(4, scan.Find(data, pattern));
             Assert.Equal(7, scan.Find(new byte[] { 1, 2, 3, 4, 5, 6, 7, 0xAA, 0xBB, 0xAA }, pattern));
-            Assert.Equal(0, scan.Find(new byte[] { 1, 2, 3, 4, 5 }, pattern));
-            // Index 0 is reported as IntPtr.Zero too, the same as "not found".
+            Assert.Equal(-1, scan.Find(new byte[] { 1, 2, 3, 4, 5 }, pattern));
             Assert.Equal(0, scan.Find(new byte[] { 0xAA, 0xBB, 0xAA, 1 }, pattern));
         }
     }

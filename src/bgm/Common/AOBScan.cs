@@ -76,7 +76,7 @@ namespace bgm.Common
             }
         }
 
-        // Get内存
+        // Get内存: the index of the first match, -1 when there is none.
         protected IntPtr Scan(byte[] sIn, byte[] sFor)
         {
             int[] bmBadCharacter = new int[256];
@@ -109,7 +109,7 @@ namespace bgm.Common
                 index += bmBadCharacter[sIn[index + sForEnd]];
             }
 
-            return IntPtr.Zero;
+            return new IntPtr(-1);
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace bgm.Common
         /// <returns>返回指针指向的数据。</returns>
         public int GetInt(IntPtr address)
         {
-            Process GetProcess = System.Diagnostics.Process.GetProcessById((int)ProcessID);
+            using Process GetProcess = System.Diagnostics.Process.GetProcessById((int)ProcessID);
             if (GetProcess.Id == 0) { return 0; }
             int i = 0;
             byte[] tem1 = new byte[2];
@@ -144,7 +144,7 @@ namespace bgm.Common
         public int GetLong(IntPtr address)
         {
 
-            Process GetProcess = System.Diagnostics.Process.GetProcessById((int)ProcessID);
+            using Process GetProcess = System.Diagnostics.Process.GetProcessById((int)ProcessID);
             if (GetProcess.Id == 0) { return 0; }
             int i = 0;
             byte[] tem1 = new byte[4];
@@ -167,7 +167,7 @@ namespace bgm.Common
         /// <returns>返回指针指向的数据。</returns>
         public Double GetDouble(IntPtr address)
         {
-            Process GetProcess = System.Diagnostics.Process.GetProcessById((int)ProcessID);
+            using Process GetProcess = System.Diagnostics.Process.GetProcessById((int)ProcessID);
             if (GetProcess.Id == 0) { return 0.0d; }
             Double Data = 0;
             byte[] tem1 = new byte[8];
@@ -186,13 +186,13 @@ namespace bgm.Common
         /// <param name="data">Data.</param>
         public bool GetBytes(IntPtr address, ref byte[] data)
         {
-            Process GetProcess = System.Diagnostics.Process.GetProcessById((int)ProcessID);
+            using Process GetProcess = System.Diagnostics.Process.GetProcessById((int)ProcessID);
             if (GetProcess.Id == 0)
                 return false;
             int RecevNum = 0;
             if (ReadProcessMemory(GetProcess.Handle, address, data, (uint)data.Length, out RecevNum))
             {
-                var D = BitConverter.ToDouble(data, 0);
+                var D = data.Length >= sizeof(double) ? BitConverter.ToDouble(data, 0) : 0d;
                 return true;
             }
             return false;

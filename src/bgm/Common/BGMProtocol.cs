@@ -65,8 +65,8 @@ namespace bgm.Common
                 request.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
                 request.ServicePoint.Expect100Continue = false;
 
-                HttpWebResponse hwr = request.GetResponse() as HttpWebResponse;
-                StreamReader reader = new StreamReader(hwr.GetResponseStream(), Encoding.UTF8);
+                using HttpWebResponse hwr = request.GetResponse() as HttpWebResponse;
+                using StreamReader reader = new StreamReader(hwr.GetResponseStream(), Encoding.UTF8);
                 string data = reader.ReadToEnd();
                 hwr.Close();
                 reader.Close();

@@ -147,7 +147,7 @@ namespace bgm.Common
                         if (ReadProcessMemory(process.Handle, region.BaseAddress, buffer, region.RegionSize, out _))
                         {
                             IntPtr offset = Scan(buffer, pattern);
-                            if (offset != IntPtr.Zero)
+                            if (offset != new IntPtr(-1))
                             {
                                 return region.BaseAddress + (int)offset;
                             }

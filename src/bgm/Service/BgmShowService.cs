@@ -228,9 +228,10 @@ namespace bgm.Service
                 }
                 return error;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return "Exception：" + ex.Message;
+                // Rethrown, so ShowMusicInfo logs the failure.
+                throw;
             }
         }
     }

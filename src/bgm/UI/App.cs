@@ -161,8 +161,9 @@ namespace bgm.UI
                 //使用过后，配置过了
                 appConfig.IsConfigured = true;
                 // Callers include pool threads and message-bus handlers, so window access is
-                // marshalled onto the UI thread.
-                this.Dispatcher.Invoke(() =>
+                // marshalled onto the UI thread. It is queued, so a call from the constructor runs
+                // after OnStartup has merged the resources and initialized the components.
+                this.Dispatcher.InvokeAsync(() =>
                 {
                     if (this.MainWindow != null)
                     {
