@@ -32,7 +32,7 @@ namespace Calabash.App.Common
         private readonly int listener_port;
         private readonly IStartupController startupController;
         private MemoryMappedFile mmf;
-        private const int BUFFE_SIZE = 4;
+        private const int BUFFER_SIZE = 4;
 
         private IntPtr http_port_ready_event;
 
@@ -69,7 +69,6 @@ namespace Calabash.App.Common
         {
             AppCommandLineArgs command_line_params = new AppCommandLineArgs();
 
-            string appname = configure.AppId;
             string app_data_path = GetAppDataPath(configure);
             AppConfigure app_config = new AppConfigure(listener_port, app_data_path);
 
@@ -104,9 +103,9 @@ namespace Calabash.App.Common
                {
                    //当前的程序程序集
 
-                   var get_assembly = System.Reflection.Assembly.GetEntryAssembly();
+                   var entry_assembly = System.Reflection.Assembly.GetEntryAssembly();
 
-                   var file_list = get_assembly.GetManifestResourceNames().ToList();
+                   var file_list = entry_assembly.GetManifestResourceNames().ToList();
 
                    bool debug_model = false;
 
@@ -128,18 +127,18 @@ namespace Calabash.App.Common
                    if (!string.IsNullOrEmpty(current_file))
                    {
                        logger.Debug(current_file);
-                       var stream = get_assembly.GetManifestResourceStream(current_file);
+                       var stream = entry_assembly.GetManifestResourceStream(current_file);
                        build.AddJsonStream(stream);
                    }
                })
                .ConfigureServices((services) =>
                {
-                   var mvcc = services.AddMvc();
+                   var mvc_builder = services.AddMvc();
 
                    //不停的添加相关依赖的Controllers
-                   foreach (var assmbly in AppDomain.CurrentDomain.GetAssemblies().ToList())
+                   foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().ToList())
                    {
-                       mvcc.AddApplicationPart(assmbly);
+                       mvc_builder.AddApplicationPart(assembly);
                    }
 
 
@@ -199,9 +198,9 @@ namespace Calabash.App.Common
                 // is not yet listening.
                 host.Start();
 
-                WriteHttPortShareMemory();
+                WriteHttpPortShareMemory();
 
-                logger.Debug(string.Format($"http://localhost:{listener_port}"));
+                logger.Debug($"http://localhost:{listener_port}");
 
                 // Blocks until the application exits. The ready event is then reset before the
                 // host stops, so other processes stop using the port first.
@@ -214,7 +213,7 @@ namespace Calabash.App.Common
         protected virtual string GetHttpPortShareMemory() => "CALABASH.ECA.HTTP_PORT";
         protected virtual string GetHttpPortReadyEventName() => "CALABASH.ECAH.HTT_PORT_READY";
 
-        private void WriteHttPortShareMemory()
+        private void WriteHttpPortShareMemory()
         {
             if (this.mmf != null)
             {
@@ -224,7 +223,7 @@ namespace Calabash.App.Common
 
             // Four bytes hold one little-endian Int32 port. The block is named, so any process
             // that opens the same name reads the value.
-            this.mmf = MemoryMappedFile.CreateOrOpen(GetHttpPortShareMemory(), BUFFE_SIZE);
+            this.mmf = MemoryMappedFile.CreateOrOpen(GetHttpPortShareMemory(), BUFFER_SIZE);
             using (var stream = this.mmf.CreateViewStream())
             {
                 BinaryWriter writer = new BinaryWriter(stream);

@@ -63,13 +63,13 @@ namespace Calabash.App.Common
         /// Loads the named assemblies into the AppDomain first so that the following scan over all
         /// loaded assemblies includes their types.
         /// </summary>
-        internal static void Initialize(string[] dependy_assemblies)
+        internal static void Initialize(string[] dependency_assemblies)
         {
-            if (dependy_assemblies != null)
+            if (dependency_assemblies != null)
             {
-                foreach (var start in dependy_assemblies)
+                foreach (var name in dependency_assemblies)
                 {
-                    var assembly = System.Reflection.Assembly.Load(start);
+                    System.Reflection.Assembly.Load(name);
                 }
             }
 
@@ -90,7 +90,7 @@ namespace Calabash.App.Common
                         RegistType = p,
                         Key = attribute.Key,
                         KeyType = attribute.KeyType,
-                        lifetime = attribute.Lifetime
+                        Lifetime = attribute.Lifetime
                     });
                 });
         }
@@ -120,32 +120,32 @@ namespace Calabash.App.Common
         {
             // Excludes per-dependency types, because resolving them at startup would only create
             // throwaway instances.
-            return types.Where(p => p.lifetime != LifetimeType.InstancePerDependency).Select(p => p.RegistType).ToArray().Where(p => IsDependencyMessageBus(p)).ToArray();
+            return types.Where(p => p.Lifetime != LifetimeType.InstancePerDependency).Select(p => p.RegistType).Where(p => IsDependencyMessageBus(p)).ToArray();
         }
 
         internal static void Setup(this ContainerBuilder builder)
         {
             types.ForEach(p =>
             {
-                if (p.lifetime == LifetimeType.InstancePerDependency)
+                if (p.Lifetime == LifetimeType.InstancePerDependency)
                 {
                     //这个是每次访问都是一个新的服务
-                    var RD = builder.RegisterType(p.RegistType).AsSelf().AsImplementedInterfaces().InstancePerDependency();
+                    var registration = builder.RegisterType(p.RegistType).AsSelf().AsImplementedInterfaces().InstancePerDependency();
 
                     // A key is applied only when both the key and the key type are set. Otherwise
                     // the type is registered only as itself and its interfaces.
                     if (!string.IsNullOrEmpty(p.Key) && p.KeyType != null)
                     {
-                        RD.Keyed(p.Key, p.KeyType);
+                        registration.Keyed(p.Key, p.KeyType);
                     }
                 }
                 else
                 {
-                    var R = builder.RegisterType(p.RegistType).AsSelf().AsImplementedInterfaces().SingleInstance();
+                    var registration = builder.RegisterType(p.RegistType).AsSelf().AsImplementedInterfaces().SingleInstance();
 
                     if (!string.IsNullOrEmpty(p.Key) && p.KeyType != null)
                     {
-                        R.Keyed(p.Key, p.KeyType);
+                        registration.Keyed(p.Key, p.KeyType);
                     }
                 }
             });
@@ -159,7 +159,7 @@ namespace Calabash.App.Common
             internal Type RegistType;
             internal Type KeyType;
             internal string Key;
-            internal LifetimeType lifetime;
+            internal LifetimeType Lifetime;
         }
 
     }

@@ -29,7 +29,6 @@ namespace Calabash.App.Common
         private void Initialize()
         {
             LoggingConfiguration config = new LoggingConfiguration();
-            string folder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 
             string logFilePath = Path.Combine(logger_path, "logs");
 

@@ -41,10 +41,9 @@ namespace Calabash.UI.Controls
         [Obfuscation(Exclude = true)] private static readonly DependencyProperty HeightProperty = DependencyProperty.Register("Height", typeof(double), typeof(CalabashToast), new PropertyMetadata(48d));
         [Obfuscation(Exclude = true)] private static readonly DependencyProperty IconProperty = DependencyProperty.Register("Icon", typeof(ToastIcons), typeof(CalabashToast), new PropertyMetadata(ToastIcons.None));
         /// <summary>
-        /// Registered as "TimeOut". This value is passed unchanged to the behavior when the popup
-        /// is created.
+        /// This value is passed unchanged to the behavior when the popup is created.
         /// </summary>
-        [Obfuscation(Exclude = true)] private static readonly DependencyProperty TimeProperty = DependencyProperty.Register("TimeOut", typeof(int), typeof(CalabashToast), new PropertyMetadata(5));
+        [Obfuscation(Exclude = true)] private static readonly DependencyProperty TimeOutProperty = DependencyProperty.Register("TimeOut", typeof(int), typeof(CalabashToast), new PropertyMetadata(5));
         [Obfuscation(Exclude = true)] private static readonly DependencyProperty LocationProperty = DependencyProperty.Register("Location", typeof(ToastLocation), typeof(CalabashToast), new PropertyMetadata(ToastLocation.Default));
         [Obfuscation(Exclude = true)] private static readonly DependencyProperty CanManualCloseProperty = DependencyProperty.Register("CanManualClose", typeof(bool), typeof(CalabashToast), new PropertyMetadata(false));
         #endregion
@@ -61,7 +60,7 @@ namespace Calabash.UI.Controls
         [Obfuscation(Exclude = true)] private double Width { get { return (double)GetValue(WidthProperty); } set { SetValue(WidthProperty, value); } }
         [Obfuscation(Exclude = true)] private double Height { get { return (double)GetValue(HeightProperty); } set { SetValue(HeightProperty, value); } }
         [Obfuscation(Exclude = true)] private ToastIcons Icon { get { return (ToastIcons)GetValue(IconProperty); } set { SetValue(IconProperty, value); } }
-        [Obfuscation(Exclude = true)] private int TimeOut { get { return (int)GetValue(TimeProperty); } set { SetValue(TimeProperty, value); } }
+        [Obfuscation(Exclude = true)] private int TimeOut { get { return (int)GetValue(TimeOutProperty); } set { SetValue(TimeOutProperty, value); } }
         [Obfuscation(Exclude = true)] private ToastLocation Location { get { return (ToastLocation)GetValue(LocationProperty); } set { SetValue(LocationProperty, value); } }
         [Obfuscation(Exclude = true)] private bool CanManualClose { get { return (bool)GetValue(CanManualCloseProperty); } set { SetValue(CanManualCloseProperty, value); } }
 
@@ -143,7 +142,7 @@ namespace Calabash.UI.Controls
             };
 
             // TopMost is true only when options exist and their TopMost equals true.
-            CreateBehaivor(popup, TimeOut, options?.TopMost == true ? true : false);
+            CreateBehavior(popup, TimeOut, options?.TopMost == true);
 
             this.EndInit();
             MouseLeftButtonDown += UserControl_MouseLeftButtonDown;
@@ -308,7 +307,7 @@ namespace Calabash.UI.Controls
             {
                 // Any failure here, including a null Message, which FormattedText rejects, or no
                 // current application or main window, leaves Width at its previous value.
-                var dpi = VisualTreeHelper.GetDpi(Application.Current.MainWindow).PixelsPerDip; ;
+                var dpi = VisualTreeHelper.GetDpi(Application.Current.MainWindow).PixelsPerDip;
                 FormattedText formattedText = new FormattedText(Message, CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, new Typeface(FontFamily?.Source ?? "Yahei"), FontSize, Brushes.Black, dpi);
 
                 // Text width plus horizontal padding plus 5. For example, text measuring 150 with
@@ -370,9 +369,9 @@ namespace Calabash.UI.Controls
         /// <summary>
         /// Later changes to TimeOut do not reach the behavior, because the value is copied here.
         /// </summary>
-        private void CreateBehaivor(FrameworkElement element, int timeout, bool topMost = false)
+        private void CreateBehavior(FrameworkElement element, int timeout, bool topMost = false)
         {
-            MessageToolTipBehavior behaivor = new MessageToolTipBehavior
+            MessageToolTipBehavior behavior = new MessageToolTipBehavior
             {
                 IsPositionUpdate = true,
                 TimeOut = timeout,
@@ -380,7 +379,7 @@ namespace Calabash.UI.Controls
             };
 
 
-            Interaction.GetBehaviors(element).Add(behaivor);
+            Interaction.GetBehaviors(element).Add(behavior);
 
         }
 
@@ -542,12 +541,6 @@ namespace Calabash.UI.Controls
             try
             {
                 var pt = toast.owner.PointToScreen(new System.Windows.Point(0, 0));
-                var worksr = System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point((int)(pt.X + toast.owner.Width / 2), (int)pt.Y));
-                var left = pt.X;
-                var smi = worksr.Bounds.X;
-                var width2 = toast.owner.Width;
-                var width3 = popup.Width;
-                var width4 = worksr.Bounds.Width;
                 // fac becomes -1 when the popup's window exists and its current left edge, less its
                 // current offset, lies at or right of the owner's top-left on screen. Only
                 // OwnerTopCenter uses fac. Any failure in this block leaves fac at 1.
@@ -593,7 +586,7 @@ namespace Calabash.UI.Controls
                     popup.HorizontalOffset = (popup.Width + (width - popup.Width - 16) / 2 + toast.Margin.Left) * fac;
                     break;
                 case ToastLocation.ScreenTopCenter:
-                    popup.HorizontalOffset = popup.Width + (width - popup.Width) / 2 + workleft; ;
+                    popup.HorizontalOffset = popup.Width + (width - popup.Width) / 2 + workleft;
                     popup.VerticalOffset = worktop;
                     break;
                 case ToastLocation.OwnerTopRight:
