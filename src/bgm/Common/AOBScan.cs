@@ -56,23 +56,23 @@ namespace bgm.Common
         {
             // Walks the address space region by region until VirtualQueryEx returns 0.
             // MemoryRegion must be assigned before this runs.
-            IntPtr Address = new IntPtr(0X00000000);
+            IntPtr address = IntPtr.Zero;
             while (true)
             {
-                MEMORY_BASIC_INFORMATION MemInfo = new MEMORY_BASIC_INFORMATION();
-                if (VirtualQueryEx(process.Handle, Address, out MemInfo,
-                    Marshal.SizeOf(MemInfo)) == 0)
+                MEMORY_BASIC_INFORMATION info = new MEMORY_BASIC_INFORMATION();
+                if (VirtualQueryEx(process.Handle, address, out info,
+                    Marshal.SizeOf(info)) == 0)
                 {
                     break;
                 }
                 // Keeps committed regions (0x1000) and skips guard pages (0x100).
-                if ((MemInfo.State & 0x00001000) != 0 && (MemInfo.Protect & 0x00000100) == 0)
+                if ((info.State & 0x00001000) != 0 && (info.Protect & 0x00000100) == 0)
                 {
-                    MemoryRegion.Add(MemInfo);
+                    MemoryRegion.Add(info);
                 }
                 // The address is computed with 32-bit arithmetic, so the walk only covers a 32-bit
                 // address space.
-                Address = new IntPtr(MemInfo.BaseAddress.ToInt32() + (int)MemInfo.RegionSize);
+                address = new IntPtr(info.BaseAddress.ToInt32() + (int)info.RegionSize);
             }
         }
 
@@ -119,18 +119,15 @@ namespace bgm.Common
         /// <returns>返回指针指向的数据。</returns>
         public int GetInt(IntPtr address)
         {
-            using Process GetProcess = System.Diagnostics.Process.GetProcessById((int)ProcessID);
-            if (GetProcess.Id == 0) { return 0; }
-            int i = 0;
-            byte[] tem1 = new byte[2];
-            int RecevNum = 0;
+            using Process process = Process.GetProcessById((int)ProcessID);
+            if (process.Id == 0) { return 0; }
+            byte[] buffer = new byte[2];
             int Data = 0;
-            if (ReadProcessMemory(GetProcess.Handle, address, tem1, (uint)tem1.Length, out RecevNum))
+            if (ReadProcessMemory(process.Handle, address, buffer, (uint)buffer.Length, out _))
             {
                 // Little-endian unsigned 16-bit value, from 0 to 65535. For example, bytes 0x34
                 // 0x12 give 0x1234.
-                i = tem1[0] + tem1[1] * 0x100;//低到高
-                Data = i;
+                Data = buffer[0] + buffer[1] * 0x100;//低到高
             }
 
             return Data;
@@ -144,19 +141,16 @@ namespace bgm.Common
         public int GetLong(IntPtr address)
         {
 
-            using Process GetProcess = System.Diagnostics.Process.GetProcessById((int)ProcessID);
-            if (GetProcess.Id == 0) { return 0; }
-            int i = 0;
-            byte[] tem1 = new byte[4];
-            int RecevNum = 0;
+            using Process process = Process.GetProcessById((int)ProcessID);
+            if (process.Id == 0) { return 0; }
+            byte[] buffer = new byte[4];
             int Data = 0;
 
-            if (ReadProcessMemory(GetProcess.Handle, address, tem1, (uint)tem1.Length, out RecevNum))
+            if (ReadProcessMemory(process.Handle, address, buffer, (uint)buffer.Length, out _))
             {
 
                 //i4 * 256 * 256 * 256 + i3 * 256 * 256 + i2 * 256 + i1
-                i = tem1[0] + tem1[1] * 0x100 + tem1[2] * 0x100 * 0x100 + tem1[3] * 0x100 * 0x100 * 0x100;//低到高
-                Data = i;
+                Data = buffer[0] + buffer[1] * 0x100 + buffer[2] * 0x100 * 0x100 + buffer[3] * 0x100 * 0x100 * 0x100;//低到高
             }
             return Data;
         }
@@ -167,14 +161,13 @@ namespace bgm.Common
         /// <returns>返回指针指向的数据。</returns>
         public Double GetDouble(IntPtr address)
         {
-            using Process GetProcess = System.Diagnostics.Process.GetProcessById((int)ProcessID);
-            if (GetProcess.Id == 0) { return 0.0d; }
+            using Process process = Process.GetProcessById((int)ProcessID);
+            if (process.Id == 0) { return 0.0d; }
             Double Data = 0;
-            byte[] tem1 = new byte[8];
-            int RecevNum = 0;
-            if (ReadProcessMemory(GetProcess.Handle, address, tem1, (uint)tem1.Length, out RecevNum))
+            byte[] buffer = new byte[8];
+            if (ReadProcessMemory(process.Handle, address, buffer, (uint)buffer.Length, out _))
             {
-                Data = BitConverter.ToDouble(tem1, 0);
+                Data = BitConverter.ToDouble(buffer, 0);
             }
             return Data;
         }
@@ -186,13 +179,11 @@ namespace bgm.Common
         /// <param name="data">Data.</param>
         public bool GetBytes(IntPtr address, ref byte[] data)
         {
-            using Process GetProcess = System.Diagnostics.Process.GetProcessById((int)ProcessID);
-            if (GetProcess.Id == 0)
+            using Process process = Process.GetProcessById((int)ProcessID);
+            if (process.Id == 0)
                 return false;
-            int RecevNum = 0;
-            if (ReadProcessMemory(GetProcess.Handle, address, data, (uint)data.Length, out RecevNum))
+            if (ReadProcessMemory(process.Handle, address, data, (uint)data.Length, out _))
             {
-                var D = data.Length >= sizeof(double) ? BitConverter.ToDouble(data, 0) : 0d;
                 return true;
             }
             return false;

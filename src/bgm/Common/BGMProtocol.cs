@@ -79,6 +79,6 @@ namespace bgm.Common
         }
 
 
-        public abstract event EventHandler<DefaultVersionArgs> DefaultVersionHanlder;
+        public abstract event EventHandler<DefaultVersionArgs> DefaultVersionHandler;
     }
 }

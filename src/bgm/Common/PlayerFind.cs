@@ -42,7 +42,7 @@ namespace bgm.Common
             return default;
         }
 
-        public IntPtr FindHander()
+        public IntPtr FindHandle()
         {
             Find(out IntPtr handle);
             return handle;
@@ -69,7 +69,7 @@ namespace bgm.Common
 
         public string FindTitle()
         {
-            return FindTitle(FindHander());
+            return FindTitle(FindHandle());
         }
     }
 }

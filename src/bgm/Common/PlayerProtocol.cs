@@ -36,11 +36,11 @@ namespace bgm.Common
             this.musicType = musicType;
         }
 
-        public override event EventHandler<DefaultVersionArgs> DefaultVersionHanlder;
+        public override event EventHandler<DefaultVersionArgs> DefaultVersionHandler;
 
         /// <summary>
         /// Asks the query server once per player process whether the player's version is
-        /// supported; an unsupported one raises DefaultVersionHanlder with the download link. When
+        /// supported; an unsupported one raises DefaultVersionHandler with the download link. When
         /// the server gives no answer, it is asked again on the next call.
         /// </summary>
         public override bool SetProcess(int processID)
@@ -73,7 +73,7 @@ namespace bgm.Common
             }
             else
             {
-                DefaultVersionHanlder?.Invoke(this, new DefaultVersionArgs(musicType, json["download"].Value<string>()));
+                DefaultVersionHandler?.Invoke(this, new DefaultVersionArgs(musicType, json["download"].Value<string>()));
             }
             return supported;
         }

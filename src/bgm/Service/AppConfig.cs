@@ -139,8 +139,7 @@ namespace bgm.Service
             }
             catch (Exception ex)
             {
-                string error = $"LoadLocalConfig Exception：{ex.Message}";
-                logger.Error(error);
+                logger.Error($"LoadLocalConfig Exception：{ex.Message}");
             }
         }
 
@@ -163,8 +162,7 @@ namespace bgm.Service
             }
             catch (Exception ex)
             {
-                string error = $"SaveLocalConfig Exception：{ex.Message}";
-                logger.Error(error);
+                logger.Error($"SaveLocalConfig Exception：{ex.Message}");
             }
         }
 

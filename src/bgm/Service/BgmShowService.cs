@@ -127,13 +127,12 @@ namespace bgm.Service
                 try
                 {
                     string url = "http://localhost:12080/clients";
-                    string result = HttpGetAsync(url);
+                    string result = HttpGet(url);
                     logger.Debug("GetClients:" + result);
                 }
                 catch (Exception ex)
                 {
-                    string error = $"GetClients Exception：{ex.Message}";
-                    logger.Error(error);
+                    logger.Error($"GetClients Exception：{ex.Message}");
                 }
             });
         }
@@ -169,16 +168,15 @@ namespace bgm.Service
                     Dictionary<string, object> sourceMap = new Dictionary<string, object>() { { "source_type", sourceType}, { "text", textContent} };
                     string jsonText = JsonConvert.SerializeObject(sourceMap);
                     string url = "http://localhost:12080/text";
-                    string result = HttpPostAsync(url, jsonText);
+                    HttpPost(url, jsonText);
                 }
                 catch (Exception ex)
                 {
-                    string error = $"ShowMusicInfo Exception：{ex.Message}";
-                    logger.Error(error);
+                    logger.Error($"ShowMusicInfo Exception：{ex.Message}");
                 }
             });
         }
-        private string HttpGetAsync(string url)
+        private string HttpGet(string url)
         {
             try
             {
@@ -207,7 +205,7 @@ namespace bgm.Service
                 return "Exception：" + ex.Message;
             }
         }
-        private string HttpPostAsync(string url, string paramJson)
+        private string HttpPost(string url, string paramJson)
         {
             try
             {

@@ -66,8 +66,7 @@ namespace bgm.Service
                     }
                     catch (Exception ex)
                     {
-                        string error = $"MusicCore Start Exception：{ex.Message}";
-                        logger.Error(error);
+                        logger.Error($"MusicCore Start Exception：{ex.Message}");
                     }
 
                     Thread.Sleep(500);
@@ -82,15 +81,15 @@ namespace bgm.Service
                 player = new PlayerFind();
             }
             
-            IntPtr hanlder = player.FindHander();
-            if (hanlder == IntPtr.Zero)
+            IntPtr hwnd = player.FindHandle();
+            if (hwnd == IntPtr.Zero)
             {
                 return;
             }
             int pid = 0;
-            GetWindowThreadProcessId(hanlder, out pid);
+            GetWindowThreadProcessId(hwnd, out pid);
             string musicType = player.GetMusicType();
-            string title = player.FindTitle(hanlder);
+            string title = player.FindTitle(hwnd);
 
             switch (musicType)
             {
@@ -100,21 +99,21 @@ namespace bgm.Service
                     if (bgm == null || !(bgm is KugouMusic))
                     {
                         bgm = new KugouMusic();
-                        bgm.DefaultVersionHanlder += OnDefaultVersionHanlder;
+                        bgm.DefaultVersionHandler += OnDefaultVersionHandler;
                     }
                     break;
                 case "网易云音乐":
                     if (bgm == null || !(bgm is CloudMusic))
                     {
                         bgm = new CloudMusic();
-                        bgm.DefaultVersionHanlder += OnDefaultVersionHanlder;
+                        bgm.DefaultVersionHandler += OnDefaultVersionHandler;
                     }
                     break;
                 case "QQ音乐":
                     if (!(bgm is QQMusic))
                     {
                         bgm = new QQMusic();
-                        bgm.DefaultVersionHanlder += OnDefaultVersionHanlder;
+                        bgm.DefaultVersionHandler += OnDefaultVersionHandler;
                     }
                     break;
             }
@@ -159,7 +158,7 @@ namespace bgm.Service
         /// musicTypeList makes sure each player type is announced once per process run. The 5 s
         /// delay holds back the notice.
         /// </summary>
-        private void OnDefaultVersionHanlder(object sender, DefaultVersionArgs e)
+        private void OnDefaultVersionHandler(object sender, DefaultVersionArgs e)
         {
             if (!musicTypeList.Contains(e.MusicType))
             {
@@ -239,16 +238,16 @@ namespace bgm.Service
             max = max/1000;
             now = now/1000;
 
-            int sum = 0;
-            int i = 0;
-            int j = 0;
-            int k = 0;
+            int maxMinutes = 0;
+            int maxSeconds = 0;
+            int nowMinutes = 0;
+            int nowSeconds = 0;
 
-            sum = (int)max/60;
-            i = (int)max%60;
-            j = (int)now/60;
-            k = (int)now%60;
-            return string.Format("({0:00}:{1:00}/{2:00}:{3:00})", j, k, sum, i);
+            maxMinutes = (int)max/60;
+            maxSeconds = (int)max%60;
+            nowMinutes = (int)now/60;
+            nowSeconds = (int)now%60;
+            return string.Format("({0:00}:{1:00}/{2:00}:{3:00})", nowMinutes, nowSeconds, maxMinutes, maxSeconds);
         }
 
         public event EventHandler<MusicInfoChagedArgs> MusicInfoChanged;

@@ -25,7 +25,7 @@ namespace bgm.UI
     {
         private readonly ILogger logger;
         private readonly ICalabashServiceProvider serviceProvider;
-        private readonly IComponentManger componetManger;
+        private readonly IComponentManger componentManager;
         private readonly IMessageBus messageBus;
         private readonly IStartupController startupController;
         private readonly ICalabashModule module;
@@ -38,13 +38,13 @@ namespace bgm.UI
         public ICalabashServiceProvider ServiceProvider { get => serviceProvider; }
         private string AppName = "小葫芦BGM插件控制台";
 
-        public App(ICalabashServiceProvider serviceProvider, ILoggerProvider loggerProvider, ICalabashModule calabashModule, IComponentManger componentManger, IMessageBus messageBus, IAppConfig appConfig, IBgmShowService showService, IApplicationHostConfigure hostConfigure, IMessageHelper messageHelper, IAppCommandLineArgs args)
+        public App(ICalabashServiceProvider serviceProvider, ILoggerProvider loggerProvider, ICalabashModule calabashModule, IComponentManger componentManager, IMessageBus messageBus, IAppConfig appConfig, IBgmShowService showService, IApplicationHostConfigure hostConfigure, IMessageHelper messageHelper, IAppCommandLineArgs args)
         {
             this.logger = loggerProvider.GetLogger("BGM.App");
             this.messageBus = messageBus;
             this.serviceProvider = serviceProvider;
             this.startupController = serviceProvider.GetService<IStartupController>();
-            this.componetManger = componentManger;
+            this.componentManager = componentManager;
             this.module = calabashModule;
             this.appConfig = appConfig;
             this.showService = showService;
@@ -97,8 +97,7 @@ namespace bgm.UI
             }
             catch(Exception e)
             {
-                string error = $"ReadArgs Exception：{e.Message}";
-                logger.Error(error);
+                logger.Error($"ReadArgs Exception：{e.Message}");
             }
         }
 
@@ -132,18 +131,18 @@ namespace bgm.UI
                 var eventName = $"{hostConfigure.ApplicationMutexName}.ShowMainWindow";
                 // Opens the event if it already exists and creates it otherwise, so the listener
                 // works whichever side starts first.
-                if (!EventWaitHandle.TryOpenExisting(eventName, out var showWinowEvent))
+                if (!EventWaitHandle.TryOpenExisting(eventName, out var showWindowEvent))
                 {
-                    showWinowEvent = new EventWaitHandle(false, EventResetMode.AutoReset, eventName);
+                    showWindowEvent = new EventWaitHandle(false, EventResetMode.AutoReset, eventName);
                 }
                 // Clears any signal left from before this instance started, so startup does not
                 // pop the window by itself.
-                showWinowEvent.Reset();
+                showWindowEvent.Reset();
                 while (true)
                 {
                     // AutoReset means each Set wakes this loop exactly once, giving one show per
                     // signal.
-                    showWinowEvent.WaitOne();
+                    showWindowEvent.WaitOne();
                     ShowMainWindow(true);
                 }
             });
@@ -211,11 +210,11 @@ namespace bgm.UI
             // already exist when it goes out.
             this.messageBus.Publish<AppStarting>(new AppStarting());
 
-            this.componetManger.OnProgress += OnStatupProgress;
-            this.componetManger.OnMessage += OnStatupMessage;
+            this.componentManager.OnProgress += OnStartupProgress;
+            this.componentManager.OnMessage += OnStartupMessage;
             // Progress handlers are attached before Initialize so the first progress report is not
             // missed.
-            componetManger.Initialize();
+            componentManager.Initialize();
         }
 
         /// <summary>
@@ -225,7 +224,6 @@ namespace bgm.UI
         private void AddResourceDictionary()
         {
             System.Windows.Application.Current.Resources.MergedDictionaries.Clear();
-            var xamlReader = new System.Windows.Markup.XamlReader();
             var resources = serviceProvider.GetServices<IResourceDictionaryProvider>()
                                 .SelectMany(p => p.Resources)
                                 .ToList();
@@ -235,7 +233,7 @@ namespace bgm.UI
             }
         }
 
-        private void OnStatupMessage(string message)
+        private void OnStartupMessage(string message)
         {
             startupController.Message(message);
         }
@@ -243,10 +241,10 @@ namespace bgm.UI
         /// <summary>
         /// Maps component progress onto 9–99 percent. For example, 3 of 6 done gives 0.5*90+9 = 54.
         /// </summary>
-        private void OnStatupProgress(int total, int completed)
+        private void OnStartupProgress(int total, int completed)
         {
-            var process = (Double)completed / total * 90 + 9;
-            startupController.Process((int)process);
+            var progress = (Double)completed / total * 90 + 9;
+            startupController.Process((int)progress);
         }
 
         /// <summary>
@@ -281,8 +279,8 @@ namespace bgm.UI
         /// </summary>
         private void OnComponetInitializeError(ComponetInitializeError msg)
         {
-            this.componetManger.OnProgress -= OnStatupProgress;
-            this.componetManger.OnMessage -= OnStatupMessage;
+            this.componentManager.OnProgress -= OnStartupProgress;
+            this.componentManager.OnMessage -= OnStartupMessage;
 
             serviceProvider.GetService<IStartupController>().Abort($"组件初始化失败！\n组件名称：{msg.ComponentName}\n错误信息：{msg.Error.Message}", AppName);
             this.Dispatcher.Invoke(() =>
@@ -296,8 +294,8 @@ namespace bgm.UI
         /// </summary>
         private void OnComponetInitializeCompleted(ComponetInitializeCompleted obj)
         {
-            this.componetManger.OnProgress -= OnStatupProgress;
-            this.componetManger.OnMessage -= OnStatupMessage;
+            this.componentManager.OnProgress -= OnStartupProgress;
+            this.componentManager.OnMessage -= OnStartupMessage;
 
             CreateNotifyIcon();
         }
@@ -319,8 +317,7 @@ namespace bgm.UI
                 }
                 catch (Exception e)
                 {
-                    string error = $"CreateMainWindow Exception：{e.Message} - {e.StackTrace}";
-                    logger.Error(error);
+                    logger.Error($"CreateMainWindow Exception：{e.Message} - {e.StackTrace}");
                 }
             });
         }
@@ -342,8 +339,7 @@ namespace bgm.UI
                 }
                 catch (Exception e)
                 {
-                    string error = $"CreateNotifyIcon Exception：{e.Message} - {e.StackTrace}";
-                    logger.Error(error);
+                    logger.Error($"CreateNotifyIcon Exception：{e.Message} - {e.StackTrace}");
                 }
             });
         }
@@ -356,7 +352,7 @@ namespace bgm.UI
         {
             try
             {
-                this.componetManger.ShutDown();
+                this.componentManager.ShutDown();
                 if (notifyIcon is IDisposable disposable)
                 {
                     disposable.Dispose();

@@ -33,7 +33,7 @@ internal class MainModule : ICalabashModule
         ui_elementFactory = instance;
     }
 
-    #region IApplicationModule
+    #region ICalabashModule
     public IEnumerable<ResourceDictionary> Resources { get => resourceDictionaryProvider.Resources; }
     /// <summary>
     /// Id and Name are both moduleId.

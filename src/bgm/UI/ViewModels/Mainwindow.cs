@@ -161,8 +161,7 @@ public class Main : ViewModel, IMainWindow
         }
         catch (Exception e)
         {
-            string error = $"LoadLocalConfig Exception：{e.Message}";
-            logger.Error(error);
+            logger.Error($"LoadLocalConfig Exception：{e.Message}");
         }
     }
 
