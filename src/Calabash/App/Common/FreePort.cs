@@ -45,7 +45,7 @@ namespace Calabash.App.Common
                         }
                     }
                 }
-                while (!isAvailable && port < 65535);
+                while (!isAvailable && port < System.Net.IPEndPoint.MaxPort);
 
 
                 if (!isAvailable)
@@ -92,7 +92,7 @@ namespace Calabash.App.Common
                         }
                     }
                 }
-                while (!isAvailable && port < 65535);
+                while (!isAvailable && port < System.Net.IPEndPoint.MaxPort);
 
 
                 if (!isAvailable)
